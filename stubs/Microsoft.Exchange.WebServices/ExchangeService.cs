@@ -49,7 +49,7 @@ namespace Microsoft.Exchange.WebServices.Data
         // The mailboxes whose address or display name contains the name, ignoring case.
         public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation parameters, bool returnContactDetails)
         {
-            string[] found = Lines("mailbox").Where(line => line.Split('|').Skip(1).Any(part => part.Contains(nameToResolve, StringComparison.OrdinalIgnoreCase))).ToArray();
+            string[] found = Read()["mailbox"].Where(line => line.Split('|').Skip(1).Any(part => part.Contains(nameToResolve, StringComparison.OrdinalIgnoreCase))).ToArray();
             Trace(found);
             NameResolutionCollection names = new NameResolutionCollection();
             names.AddRange(found.Select(line => new NameResolution(new EmailAddress(line.Split('|')[1]))));
@@ -61,10 +61,11 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             List<string> answer = new List<string>();
             List<AttendeeAvailability> results = new List<AttendeeAvailability>();
+            ILookup<string, string> server = Read();
             foreach (AttendeeInfo attendee in attendees)
             {
-                bool known = Lines("mailbox").Any(line => Is(line, attendee.SmtpAddress));
-                List<(string line, CalendarEvent calEvent)> found = Lines("event").Where(line => known && Is(line, attendee.SmtpAddress))
+                bool known = server["mailbox"].Any(line => Is(line, attendee.SmtpAddress));
+                List<(string line, CalendarEvent calEvent)> found = server["event"].Where(line => known && Is(line, attendee.SmtpAddress))
                     .Select(line => (line, calEvent: Event(line)))
                     .Where(e => e.calEvent.StartTime < timeWindow.EndTime && e.calEvent.EndTime > timeWindow.StartTime)
                     .OrderBy(e => e.calEvent.StartTime).ToList();
@@ -88,7 +89,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
         static bool Is(string line, string address) => line.Split('|')[1].Equals(address, StringComparison.OrdinalIgnoreCase);
 
-        IEnumerable<string> Lines(string kind) => File.ReadAllLines(Url.LocalPath).Where(line => line.StartsWith(kind + "|"));
+        // The server's lines by kind (mailbox, event), read once a request.
+        ILookup<string, string> Read() => File.ReadAllLines(Url.LocalPath).ToLookup(line => line.Split('|')[0]);
 
         void Trace(IEnumerable<string> answer)
         {
