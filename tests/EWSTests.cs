@@ -49,7 +49,7 @@ public class EWSTests
     }
 
     [Fact]
-    public void CertificateCallbackAcceptsOnlyAnUntrustedRoot()
+    public void CertificateCallbackRefusesASelfSignedCertificate()
     {
         using RSA key = RSA.Create(2048);
         using X509Certificate2 certificate = new CertificateRequest("CN=exchange.local", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
@@ -57,7 +57,8 @@ public class EWSTests
         using X509Chain chain = new X509Chain();
         chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
         Assert.False(chain.Build(certificate));
-        Assert.True(CallbackMethods.CertificateValidationCallBack(null, certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+        Assert.True(CallbackMethods.CertificateValidationCallBack(null, certificate, chain, SslPolicyErrors.None));
+        Assert.False(CallbackMethods.CertificateValidationCallBack(null, certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
         Assert.False(CallbackMethods.CertificateValidationCallBack(null, certificate, chain, SslPolicyErrors.RemoteCertificateNameMismatch));
     }
 }

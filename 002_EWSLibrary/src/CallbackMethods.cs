@@ -5,7 +5,7 @@ namespace EWSLibrary
 {
     public static class CallbackMethods
     {
-        // 서버 인증서 검증: 오류가 없거나, 체인의 오류가 신뢰할 수 없는 루트(사내 Exchange 서버의 자체 서명 인증서)뿐이면 허용
+        // 서버 인증서 검증: 오류가 없을 때만 허용 (신뢰할 수 없는 루트의 자체 서명 인증서도 거부)
         public static bool CertificateValidationCallBack(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             if (sslPolicyErrors == SslPolicyErrors.None)
@@ -14,7 +14,7 @@ namespace EWSLibrary
                 return false;
             foreach (X509ChainStatus status in chain.ChainStatus)
             {
-                if (status.Status != X509ChainStatusFlags.NoError && status.Status != X509ChainStatusFlags.UntrustedRoot)
+                if (status.Status != X509ChainStatusFlags.NoError)
                     return false;
             }
             return true;
