@@ -30,6 +30,8 @@ public class JabraTests
         other.Unplug();
         jabra.JabraClose(0);
         Headset.Plug("Jabra Link 380").Unplug();
+        Open();
+        jabra.JabraClose(0);
         Assert.Equal(new[] {
             "0 Successfully select Jabra Evolve2 65.",
             "1 HookSwitch, True",
@@ -38,6 +40,8 @@ public class JabraTests
             "0 Jabra Device removed",
             "0 remove jabra device Jabra Evolve2 65",
             "0 remove jabra device Jabra Speak 510",
+            "0 Successfully close deviceService.",
+            "-1 Fail Jabra Device selected.",
             "0 Successfully close deviceService." }, lines);
     }
 }

@@ -56,6 +56,12 @@ namespace JabraLibrary
         {
             try
             {
+                if (selectedDevice != null)
+                {
+                    selectedDevice.ButtonInput -= OnButtonInput;
+                    selectedDevice.DeviceRemoved -= OnSelectedDeviceRemoved;
+                    selectedDevice = null;
+                }
                 if (deviceService != null)
                 {
                     deviceService.DeviceAdded -= OnDeviceAdded;
