@@ -8,16 +8,7 @@ namespace EWSLibrary
         // 서버 인증서 검증: 오류가 없을 때만 허용 (신뢰할 수 없는 루트의 자체 서명 인증서도 거부)
         public static bool CertificateValidationCallBack(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            if (sslPolicyErrors == SslPolicyErrors.None)
-                return true;
-            if (sslPolicyErrors != SslPolicyErrors.RemoteCertificateChainErrors || chain == null)
-                return false;
-            foreach (X509ChainStatus status in chain.ChainStatus)
-            {
-                if (status.Status != X509ChainStatusFlags.NoError)
-                    return false;
-            }
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
 }
