@@ -48,9 +48,7 @@ namespace AESLibrary
             } 
             
             // 7. 리턴받은 암호화된 바이트 변수를 Base64문자열로 변환   
-            string output = Convert.ToBase64String(encrypt); 
-        
-            return output; 
+            return Convert.ToBase64String(encrypt); 
         } 
 
         public string AES256Decrypt(string strKey, string strValue) 
@@ -77,16 +75,14 @@ namespace AESLibrary
                 using (CryptoStream cs = new CryptoStream(ms, dec, CryptoStreamMode.Write)) 
                 { 
                     // Base64문자열인 암호문을 바이트 배열로 변환 후 복호화를 진행한다.
-                    byte[] toEncrypt = Convert.FromBase64String(strValue); 
-                    cs.Write(toEncrypt, 0, toEncrypt.Length);  
+                    byte[] toDecrypt = Convert.FromBase64String(strValue); 
+                    cs.Write(toDecrypt, 0, toDecrypt.Length);  
                 } 
             
                 decrypt = ms.ToArray(); 
             } 
             
-            string output = Encoding.UTF8.GetString(decrypt); 
-        
-            return output; 
+            return Encoding.UTF8.GetString(decrypt); 
         } 
 
       
