@@ -32,7 +32,7 @@ namespace EWSLibrary
                 TraceListener myTraceListener = new TraceListener();
                 if(myTraceListener != null)
                 {
-                   service.TraceListener = (ITraceListener)myTraceListener;
+                   service.TraceListener = myTraceListener;
                    service.TraceFlags = TraceFlags.EwsResponse;
                    service.TraceEnabled = true;
                    nTrace = 2;
@@ -91,8 +91,7 @@ namespace EWSLibrary
             List<AttendeeInfo> attendees = new List<AttendeeInfo>();
             foreach (string emailAddress in emailAddresses)
             {
-                AttendeeInfo attendeeInfo = new AttendeeInfo(emailAddress);
-                attendees.Add(attendeeInfo);
+                attendees.Add(new AttendeeInfo(emailAddress));
             }
 
             // Prepare the availability query.
@@ -105,9 +104,9 @@ namespace EWSLibrary
             // Return availability data for the group of users.
             try
             {
-                GetUserAvailabilityResults gubb = service.GetUserAvailability(attendees, timeWindow, AvailabilityData.FreeBusyAndSuggestions, availabilityOptions);
+                GetUserAvailabilityResults availabilityResults = service.GetUserAvailability(attendees, timeWindow, AvailabilityData.FreeBusyAndSuggestions, availabilityOptions);
                 int i = 0;
-                foreach (AttendeeAvailability availability in gubb.AttendeesAvailability)
+                foreach (AttendeeAvailability availability in availabilityResults.AttendeesAvailability)
                 {
                     header = String.Format("{0};", attendees[i].SmtpAddress);
                     i++;
