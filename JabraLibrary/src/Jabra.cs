@@ -67,7 +67,7 @@ namespace JabraLibrary
                     deviceService.DeviceAdded -= OnDeviceAdded;
                     deviceService.DeviceRemoved -= OnDeviceRemoved;
                     deviceService.Dispose();
-                    callbackMethod.Invoke(0, String.Format("Successfully close deviceService."));
+                    callbackMethod.Invoke(0, "Successfully close deviceService.");
                 }
 
             }
@@ -92,15 +92,14 @@ namespace JabraLibrary
 
         void OnSelectedDeviceRemoved(object sender, EventArgs e)
         {
-            String str = String.Format(@"Jabra Device removed");
-            callbackMethod.Invoke(0, str);
+            callbackMethod.Invoke(0, "Jabra Device removed");
         }
 
         void OnButtonInput(object sender, ButtonInputEventArgs buttonInputEventArgs)
         {
             String str = String.Format("{0}, {1}",
                             buttonInputEventArgs.Button,
-                            buttonInputEventArgs.Value != null ? ((bool)buttonInputEventArgs.Value).ToString() : "<null>");
+                            buttonInputEventArgs.Value != null ? buttonInputEventArgs.Value.ToString() : "<null>");
             callbackMethod.Invoke(1, str);
         }
 
